@@ -65,6 +65,17 @@ internal static class TraitIcons
             HeianPlugin.Log.LogWarning("Emblème manquant : " + path);
             return null;
         }
+        Sprite s = Load(orig, path);
+        heian[orig.name] = s;
+        return s;
+    }
+ 
+    /// <summary>
+    /// The Heian twin of a sprite from a PNG file, at the original's on-screen size; also used by
+    /// ClanBanner for the banners.
+    /// </summary>
+    internal static Sprite Load(Sprite orig, string path)
+    {
         var t = new Texture2D(2, 2, TextureFormat.RGBA32, false);
         t.LoadImage(System.IO.File.ReadAllBytes(path));
         t.wrapMode = TextureWrapMode.Clamp;
@@ -80,7 +91,6 @@ internal static class TraitIcons
         // The original name is kept so the prefix test and the name cache still match.
         s.name = orig.name;
         Object.DontDestroyOnLoad(s);
-        heian[orig.name] = s;
         return s;
     }
 }
