@@ -40,7 +40,7 @@ namespace HeianMod
                 return true;
             }
             orig = mf.sharedMesh;
-            if (orig == null || originals.ContainsKey(mf) || !names.Contains(orig.name)) return false;
+            if (orig == null || !names.Contains(orig.name)) return false;
             Mesh h = Get(orig.name);
             if (h == null) return false;
             originals[mf] = orig;
