@@ -73,12 +73,11 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
 
+        /// <summary>With typeof(RectTransform) among the components, the transform is a RectTransform.</summary>
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            bool rect = components.Contains(typeof(RectTransform));
-            transform = (Transform)AddComponent(rect ? typeof(RectTransform) : typeof(Transform));
-            foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+            transform = (Transform)AddComponent(components.Contains(typeof(RectTransform)) ? typeof(RectTransform) : typeof(Transform));
         }
 
         public Transform transform { get; }
