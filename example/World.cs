@@ -23,11 +23,11 @@ namespace HeianMod.Example
 
     /// <summary>
     /// Le jeu, tel que le mod le voit : menus, textures, unités, héros, termes et traits, faits avec les
-    /// stand-ins. Le jeu dessine en gris ; les fichiers heian du mod sont d'une autre couleur.
+    /// stand-ins. Le jeu dessine en brun ; les fichiers heian du mod sont d'une autre couleur.
     /// </summary>
     public class World
     {
-        public static readonly Color32 Grey = new Color32(128, 128, 128, 255);
+        public static readonly Color32 Brown = new Color32(150, 90, 40, 255);
 
         public AccountLoader title;
         public MainMenu mainMenu;
@@ -143,7 +143,7 @@ namespace HeianMod.Example
         {
             var t = new Texture2D(width, height, format, mips) { name = name };
             var px = new Color32[width * height];
-            for (int i = 0; i < px.Length; i++) px[i] = Grey;
+            for (int i = 0; i < px.Length; i++) px[i] = Brown;
             t.SetPixels32(px);
             textures.Add(t);
             return t;

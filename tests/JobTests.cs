@@ -197,7 +197,7 @@ namespace HeianMod.Tests
             Assert.All(nine, t => Assert.Equal(new[] { Host.Heian, Host.Heian }, new[] { t.GetPixels32()[0], t.GetPixels32().Last() }));
             Host.Switch(Civ.Nordique);
             Host.Frames(13);
-            Assert.All(nine, t => Assert.Equal(new[] { World.Grey, World.Grey }, new[] { t.GetPixels32()[0], t.GetPixels32().Last() }));
+            Assert.All(nine, t => Assert.Equal(new[] { World.Brown, World.Brown }, new[] { t.GetPixels32()[0], t.GetPixels32().Last() }));
         }
 
         [Fact]

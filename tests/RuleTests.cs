@@ -85,10 +85,10 @@ namespace HeianMod.Tests
             Assert.Equal(1f, enemyArcher._archerySettings[0].cooldown);
         }
 
-        static Texture2D GreyTexture(string name, int size)
+        static Texture2D BrownTexture(string name, int size)
         {
             var t = new Texture2D(size, size, TextureFormat.RGBA32, false) { name = name };
-            t.SetPixels32(Enumerable.Repeat(World.Grey, size * size).ToArray());
+            t.SetPixels32(Enumerable.Repeat(World.Brown, size * size).ToArray());
             return t;
         }
 
@@ -98,17 +98,17 @@ namespace HeianMod.Tests
             // The game's textures are Heian already, and the Heian versions read are forgotten.
             TextureSwapper.Apply(Civ.Heian);
             ((IDictionary)AccessTools.Field(typeof(TextureSwapper), "heianTex").GetValue(null)).Clear();
-            var small = GreyTexture("StartMenuShields", 16);
+            var small = BrownTexture("StartMenuShields", 16);
             TextureSwapper.Apply(Civ.Heian);
-            Assert.Equal(World.Grey, small.GetPixels32()[0]);
+            Assert.Equal(World.Brown, small.GetPixels32()[0]);
             Assert.Contains("Taille incorrecte pour StartMenuShields_Heian.png", Host.Log.ToString());
 
             string dir = HeianPlugin.ModDir;
             HeianPlugin.ModDir = Directory.CreateTempSubdirectory().FullName;
-            var lone = GreyTexture("CampaignDeath", 32);
+            var lone = BrownTexture("CampaignDeath", 32);
             try { TextureSwapper.Apply(Civ.Heian); }
             finally { HeianPlugin.ModDir = dir; }
-            Assert.Equal(World.Grey, lone.GetPixels32()[0]);
+            Assert.Equal(World.Brown, lone.GetPixels32()[0]);
             Assert.Contains("Texture introuvable", Host.Log.ToString());
             UnityEngine.Object.Destroy(small);
             UnityEngine.Object.Destroy(lone);

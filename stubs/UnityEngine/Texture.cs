@@ -124,15 +124,16 @@ namespace UnityEngine
 
         public static byte[] EncodeToPNG(this Texture2D tex)
         {
-            var bgra = new byte[tex.pixels.Length * 4];
+            // BigGustave 1.0.6 takes each pixel's four bytes here in the order r, g, b, a, whatever its name says.
+            var rgba = new byte[tex.pixels.Length * 4];
             for (int y = 0; y < tex.height; y++)
                 for (int x = 0; x < tex.width; x++)
                 {
                     var c = tex.pixels[(tex.height - 1 - y) * tex.width + x];
                     int i = (y * tex.width + x) * 4;
-                    bgra[i] = c.b; bgra[i + 1] = c.g; bgra[i + 2] = c.r; bgra[i + 3] = c.a;
+                    rgba[i] = c.r; rgba[i + 1] = c.g; rgba[i + 2] = c.b; rgba[i + 3] = c.a;
                 }
-            return PngBuilder.FromBgra32Pixels(bgra, tex.width, tex.height, true).Save();
+            return PngBuilder.FromBgra32Pixels(rgba, tex.width, tex.height, true).Save();
         }
     }
 
