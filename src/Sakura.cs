@@ -53,7 +53,9 @@ internal class Sakura
  
     internal void Draw(bool active)
     {
-        alpha = Mathf.MoveTowards(alpha, active ? 1f : 0f, Time.unscaledDeltaTime * 1.5f); // fondu entrée/sortie
+        // Comme les pétales, le fondu n'avance qu'une fois par image (au Repaint).
+        if (Event.current.type == EventType.Repaint)
+            alpha = Mathf.MoveTowards(alpha, active ? 1f : 0f, Time.unscaledDeltaTime * 1.5f); // fondu entrée/sortie
         // Once fully faded the list is emptied, so the next fade-in spreads petals over the whole
         // screen again.
         if (alpha <= 0f) { petals.Clear(); return; }

@@ -146,6 +146,7 @@ internal static class TextureSwapper
         if (h.width != target.width || h.height != target.height)
         {
             HeianPlugin.Log.LogError("Taille incorrecte pour " + file + " (" + h.width + "x" + h.height + ")");
+            Object.Destroy(h);
             return null;
         }
         // Compress chooses its own DXT variant, so the format may still differ afterwards. Copy

@@ -102,6 +102,10 @@ namespace HeianMod.Tests
             TextureSwapper.Apply(Civ.Heian);
             Assert.Equal(World.Brown, small.GetPixels32()[0]);
             Assert.Contains("Taille incorrecte pour StartMenuShields_Heian.png", Host.Log.ToString());
+            // The refused copy is let go each time: no texture is left over.
+            int textures = Resources.FindObjectsOfTypeAll<Texture2D>().Length;
+            TextureSwapper.Apply(Civ.Heian);
+            Assert.Equal(textures, Resources.FindObjectsOfTypeAll<Texture2D>().Length);
 
             string dir = HeianPlugin.ModDir;
             HeianPlugin.ModDir = Directory.CreateTempSubdirectory().FullName;
