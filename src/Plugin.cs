@@ -86,7 +86,7 @@ namespace HeianMod {
         /// Misses are cached as null too, so a missing or unreadable file is tried only once. Read
         /// or decode errors are swallowed and give null.
         /// </summary>
-        Texture2D PT(string n) {
+        Texture2D PickerTex(string n) {
             Texture2D t;
             if (pickTex.TryGetValue(n, out t)) return t;
             t = null;
@@ -110,7 +110,7 @@ namespace HeianMod {
         bool DrawPicker(bool bottom, bool withButton) {
             int civ = HeianPlugin.SelectedCiv.Value;
             string nom = civ == 1 ? "heian" : "nordique";
-            Texture2D panel = PT("Panneau_" + nom);
+            Texture2D panel = PickerTex("Panneau_" + nom);
             if (panel == null) return false;
             // Scale is relative to a 1080-pixel-high screen, clamped to 0.55–1.5. At 720 it is
             // 0.667, so the panel is about 467×248; at 2160 it stops at 1.5, giving 1050×558.
@@ -121,8 +121,8 @@ namespace HeianMod {
             GUI.DrawTexture(new Rect(x, y, w, h), panel);
             Rect cn = new Rect(x + 40f * u, y + 84f * u, 300f * u, 196f * u);
             Rect ch = new Rect(x + 360f * u, y + 84f * u, 300f * u, 196f * u);
-            GUI.DrawTexture(cn, PT(civ == 0 ? "Carte_nordique_on" : "Carte_nordique_off"));
-            GUI.DrawTexture(ch, PT(civ == 1 ? "Carte_heian_on" : "Carte_heian_off"));
+            GUI.DrawTexture(cn, PickerTex(civ == 0 ? "Carte_nordique_on" : "Carte_nordique_off"));
+            GUI.DrawTexture(ch, PickerTex(civ == 1 ? "Carte_heian_on" : "Carte_heian_off"));
             if (GUI.Button(cn, GUIContent.none, GUIStyle.none)) HeianPlugin.SelectedCiv.Value = 0;
             if (GUI.Button(ch, GUIContent.none, GUIStyle.none)) HeianPlugin.SelectedCiv.Value = 1;
             // civ was read before the buttons, so a click switches the civilisation in the same
@@ -131,8 +131,8 @@ namespace HeianMod {
             if (!withButton) return false;
             Rect bEntendu = new Rect(x + 250f * u, y + 290f * u, 200f * u, 46f * u);
             // Picks the hover image while the mouse is over the button.
-            bool press = bEntendu.Contains(Event.current.mousePosition);
-            GUI.DrawTexture(bEntendu, PT("Bouton_" + nom + (press ? "_survol" : "")));
+            bool hover = bEntendu.Contains(Event.current.mousePosition);
+            GUI.DrawTexture(bEntendu, PickerTex("Bouton_" + nom + (hover ? "_survol" : "")));
             return GUI.Button(bEntendu, GUIContent.none, GUIStyle.none);
         }
 
@@ -161,7 +161,7 @@ namespace HeianMod {
             inMenus = showBadge || popup != null || (mainMenuRef != null && mainMenuRef.isOpen);
             if (!showBadge) return;
             // The logo transform is looked up once and kept.
-            if (logo == null) { var t = titleLogo.GetValue(title) as Transform; logo = t as RectTransform; }
+            if (logo == null) logo = titleLogo.GetValue(title) as RectTransform;
             logoScreen = new Rect(0, 0, 0, 0);
             if (logo != null) {
                 Vector3[] c = new Vector3[4];
