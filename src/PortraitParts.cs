@@ -172,8 +172,8 @@ namespace HeianMod
             // Build has to run first, since the helmet sprite comes from toHeian.
             Build();
             SpriteRenderer crown = null;
-            float crownK = 0f;
-            bool licensed = false;
+            float crownWidth = 0f;
+            bool steelHelmet = false;
             foreach (var o in hero.GetComponentsInChildren<SpriteRenderer>(true))
             {
                 // Part of the hero's own active portrait rig only.
@@ -181,18 +181,18 @@ namespace HeianMod
                 string n = o.sprite.name;
                 if (!n.StartsWith("Heroes2_Spriteshop")) continue;
                 // A visible steel helmet means the hero keeps his own headgear.
-                if (o.enabled && (n.Contains("#RoundSteel_0") || n.Contains("#PointySteel_0"))) licensed = true;
+                if (o.enabled && (n.Contains("#RoundSteel_0") || n.Contains("#PointySteel_0"))) steelHelmet = true;
                 // Only renderers that Apply itself disabled can host the helmet.
                 if (o.enabled || !hiddenCrowns.Contains(o)) continue;
                 if (!(n.Contains("Crown_0") || n.EndsWith("Guilded_0") || n.Contains("CrownPlaceholder"))) continue;
-                float k = o.bounds.size.x;
+                float width = o.bounds.size.x;
                 // The widest candidate wins; on equal widths the first one found is kept.
-                if (k > crownK) { crownK = k; crown = o; }
+                if (width > crownWidth) { crownWidth = width; crown = o; }
             }
             // Heroes with a visible steel helmet, or without a hidden crown, get no Heian headgear.
-            if (licensed || crown == null) return false;
+            if (steelHelmet || crown == null) return false;
             // The replacement keeps the sheet name "#RoundSteel_0", so once placed and enabled it
-            // counts as a visible steel helmet, and later calls stop at licensed instead of
+            // counts as a visible steel helmet, and later calls stop at steelHelmet instead of
             // resizing it again.
             Sprite sprite = HeianByName("Heroes2_Spriteshop_#RoundSteel_0");
             if (sprite == null) return false;
@@ -204,7 +204,7 @@ namespace HeianMod
             float crownX = crown.bounds.size.x;
             var cb = crown.bounds;
             // This is the bottom-center of the crown, the point the helmet is seated on.
-            var pivot = new Vector3(cb.center.x, (float)cb.min.y, cb.center.z);
+            var pivot = new Vector3(cb.center.x, cb.min.y, cb.center.z);
             crown.sprite = sprite;
             crown.color = Color.white;
             crown.enabled = true;
@@ -219,7 +219,7 @@ namespace HeianMod
             var hb = crown.bounds;
             // Moves the helmet's bottom-center onto the crown's, then down by 35% of the crown
             // height, e.g. 0.14 for a crown 0.4 tall.
-            crown.transform.position += pivot - new Vector3(hb.center.x, (float)hb.min.y, hb.center.z)
+            crown.transform.position += pivot - new Vector3(hb.center.x, hb.min.y, hb.center.z)
                 - new Vector3(0f, cb.size.y * 0.35f, 0f);
             return true;
         }
@@ -348,7 +348,7 @@ namespace HeianMod
                 // The kind comes from the rig's node names, not from the sprite.
                 for (Transform x = r.transform; x != null && x != hero.transform; x = x.parent)
                     if (x.name.StartsWith("Helmet #Pointy")) { pointy = true; break; }
-                string kind = (!heianHolds & pointy) ? "eboshi" : "kabuto";
+                string kind = (!heianHolds && pointy) ? "eboshi" : "kabuto";
                 // The original sprite, not the Heian image, is passed to HeroHelmFor, so the key
                 // keeps the sheet position.
                 if (n.StartsWith("HeianChef_"))
