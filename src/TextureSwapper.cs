@@ -55,7 +55,6 @@ internal static class TextureSwapper
         foreach (var target in FindAll(kv.Key))
         {
             Civ done;
-            int id = target.GetInstanceID();
             if (applied.TryGetValue(target, out done) && done == civ) continue;
             try
             {
@@ -87,7 +86,7 @@ internal static class TextureSwapper
                         target.LoadImage(orig.EncodeToPNG());
                 }
                 applied[target] = civ;
-                HeianPlugin.Log.LogInfo("Texture " + kv.Key + " #" + id + " -> " + civ);
+                HeianPlugin.Log.LogInfo("Texture " + kv.Key + " #" + target.GetInstanceID() + " -> " + civ);
             }
             catch (System.Exception e)
             {
